@@ -3,7 +3,8 @@ using System;
 namespace Util {
     // Cuts a recording's mono 16-bit PCM samples into whole chunks of Window samples (a power of
     // two) and keeps, for each chunk, the Window/2 bin magnitudes of its FFT as the level in dB
-    // below full scale: 0 for a full-scale sine, larger for quieter, 255 for silence and below.
+    // below full scale: 0 for a full-scale sine, larger for quieter, 255 and more stored as 255
+    // (silence).
     // Samples that do not fill a last window make no chunk.
     public class FftProc {
         private byte[][] m_dataArray;
