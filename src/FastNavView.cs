@@ -162,8 +162,10 @@ namespace FastNavView {
                 }
                 m_bitmap = new Bitmap(this.Width, this.Height);
                 Graphics g = Graphics.FromImage(m_bitmap);
-                g.FillRectangle(new SolidBrush(this.BackColor), 0, 0, m_bitmap.Width, m_bitmap.Height);
-                Pen line_pen = new Pen(new SolidBrush(Color.Black));
+                SolidBrush back_brush = new SolidBrush(this.BackColor);
+                g.FillRectangle(back_brush, 0, 0, m_bitmap.Width, m_bitmap.Height);
+                back_brush.Dispose();
+                Pen line_pen = new Pen(Color.Black);
                 g.DrawLine(line_pen, 0, this.Height / 2, this.Width, this.Height / 2);
                 int current_chunk = -1;
                 for (int i = 0; i < this.Width; i++) {
@@ -192,6 +194,7 @@ namespace FastNavView {
 
                 DrawPeriodSection(g);
                 DrawTags(g);
+                g.Dispose();
 
                 m_changed = false;
             }
