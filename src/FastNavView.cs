@@ -51,10 +51,10 @@ namespace FastNavView {
             if (m_fft != null) {
                 // Converts the click's pixel column back to a chunk index using the scale from the
                 // last paint; before any paint the scale is 0.
-                int numChunks = (int)(e.X / m_pixelsPerChunk);
+                int chunkId = (int)(e.X / m_pixelsPerChunk);
                 ChunkClickedEventHandler handler = ChunkClickedEvent;
                 if (handler != null) {
-                    handler(this, numChunks);
+                    handler(this, chunkId);
                 }
             }
         }
@@ -78,7 +78,7 @@ namespace FastNavView {
                 return m_current_chunk;
             }
             set {
-                int ox = m_current_chunk;
+                int oldChunk = m_current_chunk;
                 m_current_chunk = value;
                 if (m_current_chunk < 0) {
                     m_current_chunk = 0;
@@ -87,7 +87,7 @@ namespace FastNavView {
                 // Both the old and the new position columns are invalidated, 3 pixels wide around
                 // x, so the old red line is erased and the new one drawn without repainting the
                 // whole strip.
-                int x = (int)(ox * m_pixelsPerChunk);
+                int x = (int)(oldChunk * m_pixelsPerChunk);
                 Invalidate(new Rectangle(x - 1, 0, 3, this.Height));
                 x = (int)(m_current_chunk * m_pixelsPerChunk);
                 Invalidate(new Rectangle(x - 1, 0, 3, this.Height));
@@ -118,13 +118,13 @@ namespace FastNavView {
             for (int i = 0; i < m_fft.TotalChunks; i++) {
                 int db = 0;
                 byte[] values = m_fft.DataArray[i];
-                int windows = m_fft.Window / 2;
-                for (int j = 0; j < windows; j++) {
+                int bins = m_fft.Window / 2;
+                for (int j = 0; j < bins; j++) {
                     db += values[j];
                 }
                 // The sum of Window/2 byte values fits in an int, and their average is at most
                 // 255, so the byte cast does not lose range.
-                byte avgDb = (byte)(db / windows);
+                byte avgDb = (byte)(db / bins);
                 m_chunks[i] = avgDb;
                 if (avgDb < m_minAvgDb) {
                     m_minAvgDb = avgDb;
