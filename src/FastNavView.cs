@@ -205,7 +205,7 @@ namespace FastNavView {
             }
         }
 
-        private void DrawPostMark(PaintEventArgs e) {
+        private void DrawPosMark(PaintEventArgs e) {
             int x = (int)(m_current_chunk * m_pixelsPerChunk);
             e.Graphics.DrawLine(m_pos_pen, x, 0, x, this.Height);
         }
@@ -246,7 +246,7 @@ namespace FastNavView {
                 // resize.
                 ReCalculate();
                 DrawBackgroundImage(e);
-                DrawPostMark(e);
+                DrawPosMark(e);
             }
             base.OnPaint(e);
         }
