@@ -38,8 +38,7 @@ namespace FastNavView {
 
         public FastNavView() {
             InitializeComponent();
-            Brush tag_brush = new SolidBrush(Color.Yellow);
-            m_tag_pen = new Pen(tag_brush);
+            m_tag_pen = new Pen(new SolidBrush(Color.Yellow));
             m_dispWindow_brush = new SolidBrush(Color.FromArgb(100, Color.Yellow));
             m_dispWindow_pen   = new Pen(m_dispWindow_brush);
             this.Resize += FastNavView_Resize;
@@ -214,10 +213,10 @@ namespace FastNavView {
             if (m_tagList == null) {
                 return;
             }
-            foreach (BirdTag birdTagData in m_tagList) {
+            foreach (BirdTagData birdTagData in m_tagList) {
                 // Tag times are in seconds, so they use the per-second scale rather than the
                 // per-chunk one.
-                int x = (int)(((BirdTagData)birdTagData).TimeSecond * m_pixelsPerSecond);
+                int x = (int)(birdTagData.TimeSecond * m_pixelsPerSecond);
                 g.DrawEllipse(m_tag_pen, x - 1, (this.Height / 2) - 3, 2, 6);
                 g.DrawLine(m_tag_pen, x, (this.Height / 2) - 2, x, (this.Height / 2) + 2);
             }

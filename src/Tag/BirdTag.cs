@@ -1,5 +1,5 @@
 namespace Tag {
-    // A mark set on a recording; the strip draws the ones that carry data (BirdTagData).
+    // A mark set on a recording; the strip takes each one for a BirdTagData, which carries its time.
     public abstract class BirdTag {
     }
 
